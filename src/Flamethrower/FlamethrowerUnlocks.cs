@@ -1,0 +1,6 @@
+namespace Flamethrower;
+
+// Imported with `using static` by the item files; holds nothing yet.
+public static class FlamethrowerUnlocks
+{
+}
