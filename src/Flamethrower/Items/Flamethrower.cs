@@ -86,17 +86,11 @@ namespace Flamethrower
         }
     }
 
-    public class Flamethrower : PlayerCarryableItem, IDrawable
+    // The body, the placing in a room and the sprite container that the flamethrowers and the tanks share.
+    public class FlamethrowerItem : PlayerCarryableItem
     {
-        public bool firing;
-        public AbstractFlamethrower Abstr {get;}
-        public Vector2 facingDir = Vector2.right;
-        private ChunkSoundEmitter emitter;  
-        private int dettachCounter;
-
-        public Flamethrower(AbstractFlamethrower abstr, Vector2 pos, Vector2 vel) : base(abstr)
+        public FlamethrowerItem(AbstractPhysicalObject abstr) : base(abstr)
         {
-            Abstr = abstr;
             bodyChunks = new BodyChunk[1];
             bodyChunks[0] = new BodyChunk(this, 0, new Vector2(0f, 0f), 10f, 0.35f);
             bodyChunkConnections = new BodyChunkConnection[0];
@@ -108,6 +102,40 @@ namespace Flamethrower
             waterFriction = 0.98f;
             buoyancy = 0f;
             firstChunk.loudness = 4f;
+        }
+
+        public virtual void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
+        {
+            newContatiner ??= rCam.ReturnFContainer("Items");
+            for (int i = sLeaser.sprites.Length - 1; i >= 0; i--)
+            {
+                sLeaser.sprites[i].RemoveFromContainer();
+                newContatiner.AddChild(sLeaser.sprites[i]);
+            }
+        }
+
+        public override void PlaceInRoom(Room placeRoom)
+        {
+            base.PlaceInRoom(placeRoom);
+            for (int i = 0; i < bodyChunks.Length; i++)
+            {
+                bodyChunks[i].HardSetPosition(placeRoom.MiddleOfTile(abstractPhysicalObject.pos));
+            }
+            NewRoom(placeRoom);
+        }
+    }
+
+    public class Flamethrower : FlamethrowerItem, IDrawable
+    {
+        public bool firing;
+        public AbstractFlamethrower Abstr {get;}
+        public Vector2 facingDir = Vector2.right;
+        private ChunkSoundEmitter emitter;  
+        private int dettachCounter;
+
+        public Flamethrower(AbstractFlamethrower abstr, Vector2 pos, Vector2 vel) : base(abstr)
+        {
+            Abstr = abstr;
         }
 
         #region IDrawable
@@ -134,16 +162,6 @@ namespace Flamethrower
             sLeaser.sprites[1].anchorX = 0.75f;
             sLeaser.sprites[2].anchorX = 0.75f;
             AddToContainer(sLeaser, rCam, null);
-        }
-
-        public virtual void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
-        {
-            newContatiner ??= rCam.ReturnFContainer("Items");
-            for (int i = sLeaser.sprites.Length - 1; i >= 0; i--)
-            {
-                sLeaser.sprites[i].RemoveFromContainer();
-                newContatiner.AddChild(sLeaser.sprites[i]);
-            }
         }
 
         public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
@@ -278,15 +296,5 @@ namespace Flamethrower
 
         private Vector2 firePos { get { return firstChunk.pos + facingDir * 50f; } }
         private Vector2 fireDir { get { return (facingDir + Vector2.up * (Random.value - 0.5f) / 4f).normalized; } }
-
-        public override void PlaceInRoom(Room placeRoom)
-        {
-            base.PlaceInRoom(placeRoom);
-            for (int i = 0; i < bodyChunks.Length; i++)
-            {
-                bodyChunks[i].HardSetPosition(placeRoom.MiddleOfTile(abstractPhysicalObject.pos));
-            }
-            NewRoom(placeRoom);
-        }
     }
 }

@@ -30,6 +30,61 @@ public class AbstractGasTank : AbstractPhysicalObject
     }
 }
 
+public class GasTank : FlamethrowerItem, IDrawable
+{
+    public bool liquid;
+    public AbstractGasTank Abstr { get; }
+
+    public GasTank(AbstractGasTank abstr, Vector2 pos, Vector2 vel, bool liquid) : base(abstr)
+    {
+        Abstr = abstr;
+        this.liquid = liquid;
+    }
+
+    public void ApplyPalette(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette)
+    {
+    }
+
+    public void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
+    {
+        string name = liquid ? "FlamethrowerLiquidTank" : "FlamethrowerGasTank";
+        sLeaser.sprites = new FSprite[] { new FSprite(name), new FSprite(name + "Exploded") };
+        AddToContainer(sLeaser, rCam, null);
+    }
+
+    public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
+    {
+        foreach (FSprite sprite in sLeaser.sprites)
+        {
+            sprite.x = Mathf.Lerp(firstChunk.lastPos.x, firstChunk.pos.x, timeStacker) - camPos.x;
+            sprite.y = Mathf.Lerp(firstChunk.lastPos.y, firstChunk.pos.y, timeStacker) - camPos.y;
+        }
+        sLeaser.sprites[0].isVisible = !Abstr.Exploded;
+        sLeaser.sprites[1].isVisible = Abstr.Exploded;
+        if (slatedForDeletetion || room != rCam.room)
+        {
+            sLeaser.CleanSpritesAndRemove();
+        }
+    }
+
+    // A weapon hitting the tank makes it explode, once: a burst of fire and a bang; no flamethrower or backpack takes its fuel after.
+    public override void HitByWeapon(Weapon weapon)
+    {
+        base.HitByWeapon(weapon);
+        if (Abstr.Exploded)
+        {
+            return;
+        }
+        Abstr.Exploded = true;
+        for (int i = 0; i < 12; i++)
+        {
+            Vector2 dir = (Vector2.up + Vector2.right * (Random.value - 0.5f) * 2f).normalized;
+            room.AddObject(new Fire(this, firstChunk.pos, dir * 10f, Color.yellow, new Color(1f, 0f, 0f), 60, 0, false, false));
+        }
+        room.PlaySound(SoundID.Bomb_Explode, firstChunk);
+    }
+}
+
 public class GasTankFisob : Fisob
 {
     public static readonly AbstractPhysicalObject.AbstractObjectType FlamethrowerGasTank = new("FlamethrowerGasTank", true);
