@@ -338,6 +338,27 @@ public class FuelBackpack : PlayerCarryableItem, IDrawable
             }
         }
 
+        // Ends held at the backpack and the gun; each segment between kept at most segmentDst from the one before it, from both ends.
+        public override void Update(bool eu)
+        {
+            base.Update(eu);
+            segments[0] = offsetBackpack;
+            segments[segmentAmount - 1] = offsetFlamethrower;
+            for (int i = 1; i < segmentAmount - 1; i++)
+            {
+                Pull(i, i - 1);
+            }
+            for (int i = segmentAmount - 2; i > 0; i--)
+            {
+                Pull(i, i + 1);
+            }
+            void Pull(int i, int from)
+            {
+                Vector2 d = segments[i] - segments[from];
+                segments[i] = segments[from] + d.normalized * Mathf.Min(d.magnitude, segmentDst);
+            }
+        }
+
         public override void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
         {
             sLeaser.sprites = new FSprite[segmentAmount];

@@ -34,6 +34,96 @@ namespace Flamethrower
         }
     }
 
+    public class LiquidFlamethrower : FlamethrowerItem, IDrawable
+    {
+        public bool firing;
+        public AbstractLiquidFlamethrower Abstr { get; }
+        public Vector2 facingDir = Vector2.right;
+        private ChunkSoundEmitter emitter;
+        private FuelBackpack.BackpackCable cable;
+
+        public LiquidFlamethrower(AbstractLiquidFlamethrower abstr, Vector2 pos, Vector2 vel) : base(abstr)
+        {
+            Abstr = abstr;
+        }
+
+        #region IDrawable
+        public void ApplyPalette(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette)
+        {
+        }
+
+        public void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
+        {
+            sLeaser.sprites = new FSprite[] { new FSprite("LiquidFlamethrowerOverlay"), new FSprite("LiquidFlamethrower") };
+            foreach (FSprite sprite in sLeaser.sprites)
+            {
+                sprite.scale = 0.15f;
+                sprite.anchorX = 0.75f;
+                sprite.anchorY = 0.75f;
+            }
+            AddToContainer(sLeaser, rCam, null);
+        }
+
+        public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
+        {
+            foreach (FSprite sprite in sLeaser.sprites)
+            {
+                sprite.x = Mathf.Lerp(firstChunk.lastPos.x, firstChunk.pos.x, timeStacker) - camPos.x;
+                sprite.y = Mathf.Lerp(firstChunk.lastPos.y, firstChunk.pos.y, timeStacker) - camPos.y;
+                sprite.scaleX = facingDir.x < 0 ? 0.15f : -0.15f;
+            }
+            sLeaser.sprites[0].isVisible = firing;
+            if (slatedForDeletetion || !(room == rCam.room))
+            {
+                sLeaser.CleanSpritesAndRemove();
+            }
+        }
+        #endregion
+
+        // Fires from the fuel backpack on the holder's back, joined to it by a cable; with no backpack on, it does not fire.
+        public override void Update(bool eu)
+        {
+            base.Update(eu);
+            FuelBackpack backpack = null;
+            firing = false;
+            if (grabbedBy.Count > 0 && grabbedBy[0].grabber is Player player && FuelBackpack.backpacksOnPlayers.TryGetValue(player, out backpack))
+            {
+                Player.InputPackage input = player.input[0];
+                if (input.x != 0)
+                {
+                    facingDir.x = Mathf.CeilToInt(input.x);
+                }
+                cable ??= new FuelBackpack.BackpackCable(room, backpack, this);
+                int tank = backpack.Abstr.Fuel[0] > 0 ? 0 : 1;
+                if (input.thrw && backpack.Abstr.Fuel[tank] > 0)
+                {
+                    backpack.Abstr.Fuel[tank]--;
+                    firing = true;
+                    Vector2 fireDir = (facingDir + Vector2.up * (Random.value - 0.5f) / 4f).normalized;
+                    room.AddObject(new Fire(player, firstChunk.pos + facingDir * 50f, fireDir * 20f, Color.yellow, new Color(1f, 0f, 0f), 90, 0, false, false));
+                }
+            }
+            if (cable is not null && cable.backpack != backpack)
+            {
+                cable.Destroy();
+                cable = null;
+            }
+            if (firing)
+            {
+                emitter ??= room.PlaySound(SoundID.Vulture_Jet_LOOP, firstChunk, true, 1.25f, 0.5f);
+                emitter.requireActiveUpkeep = true;
+                emitter.volume = 1f;
+                emitter.alive = true;
+            }
+            else if (emitter is not null)
+            {
+                emitter.volume = Mathf.Lerp(emitter.volume, 0f, 0.3f);
+                emitter.alive = emitter.volume > 0.01f;
+                emitter = emitter.alive ? emitter : null;
+            }
+        }
+    }
+
     class LiquidFlamethrowerFisob : Fisob
     {
         public static readonly AbstractPhysicalObject.AbstractObjectType LiquidFlamethrower = new("LiquidFlamethrower", true);
