@@ -86,9 +86,13 @@ namespace Flamethrower
         }
     }
 
-    // The body, the placing in a room and the sprite container that the flamethrowers and the tanks share.
+    // The body, the placing in a room and the sprite container that the flamethrowers and the tanks share, and the jet of the flamethrowers.
     public class FlamethrowerItem : PlayerCarryableItem
     {
+        public bool firing;
+        public Vector2 facingDir = Vector2.right;
+        private ChunkSoundEmitter emitter;
+
         public FlamethrowerItem(AbstractPhysicalObject abstr) : base(abstr)
         {
             bodyChunks = new BodyChunk[1];
@@ -123,14 +127,48 @@ namespace Flamethrower
             }
             NewRoom(placeRoom);
         }
+
+        // One tick of the jet: a fire from the muzzle the facing way, and the jet sound kept going.
+        protected void Jet(Player player)
+        {
+            firing = true;
+            room.AddObject(new Fire(player, firePos, fireDir * 20f, Color.yellow, new Color(1f, 0f, 0f), 90, 0, false, false));
+            if (emitter is null)
+            {
+                emitter = room.PlaySound(SoundID.Vulture_Jet_LOOP, firstChunk, true, 1.25f, 0.5f);
+                emitter.requireActiveUpkeep = true;
+            }
+            else
+            {
+                emitter.alive = true;
+                emitter.volume = 1f;
+                emitter.pitch = 0.5f;
+            }
+        }
+
+        // A tick without the jet: its sound fades out.
+        protected void StopJet()
+        {
+            if (emitter is not null)
+            {
+                emitter.volume = Mathf.Lerp(emitter.volume, 0f, 0.3f);
+                emitter.alive = true;
+                if (emitter.volume <= 0.01f)
+                {
+                    emitter.alive = false;
+                    emitter = null;
+                }
+            }
+            firing = false;
+        }
+
+        private Vector2 firePos { get { return firstChunk.pos + facingDir * 50f; } }
+        private Vector2 fireDir { get { return (facingDir + Vector2.up * (Random.value - 0.5f) / 4f).normalized; } }
     }
 
     public class Flamethrower : FlamethrowerItem, IDrawable
     {
-        public bool firing;
         public AbstractFlamethrower Abstr {get;}
-        public Vector2 facingDir = Vector2.right;
-        private ChunkSoundEmitter emitter;  
         private int dettachCounter;
 
         public Flamethrower(AbstractFlamethrower abstr, Vector2 pos, Vector2 vel) : base(abstr)
@@ -209,34 +247,12 @@ namespace Flamethrower
                     if (input.thrw && Abstr.Fuel > 0)
                     {
                         Abstr.Fuel--;
-                        firing = true;
-                        room.AddObject(new Fire(player, firePos, fireDir * 20f, Color.yellow, new Color(1f, 0f, 0f), 90, 0, false, false));
-                        if (emitter is null)
-                        {
-                            emitter = room.PlaySound(SoundID.Vulture_Jet_LOOP, firstChunk, true, 1.25f, 0.5f);
-                            emitter.requireActiveUpkeep = true;
-                        }
-                        else
-                        {
-                            emitter.alive = true;
-                            emitter.volume = 1f;
-                            emitter.pitch = 0.5f;
-                        }
+                        Jet(player);
 
                     }
                     else
                     {
-                        if (emitter is not null)
-                        {
-                            emitter.volume = Mathf.Lerp(emitter.volume, 0f, 0.3f);
-                            emitter.alive = true;
-                            if (emitter.volume <= 0.01f)
-                            {
-                                emitter.alive = false;
-                                emitter = null;
-                            }
-                        }
-                        firing = false;
+                        StopJet();
                         if (input.pckp && input.x == 0 && input.y == 0)
                         {
                             if (Abstr.Fuel < 0 && dettachCounter == 0)
@@ -293,8 +309,5 @@ namespace Flamethrower
                 }
             }
         }
-
-        private Vector2 firePos { get { return firstChunk.pos + facingDir * 50f; } }
-        private Vector2 fireDir { get { return (facingDir + Vector2.up * (Random.value - 0.5f) / 4f).normalized; } }
     }
 }

@@ -36,10 +36,7 @@ namespace Flamethrower
 
     public class LiquidFlamethrower : FlamethrowerItem, IDrawable
     {
-        public bool firing;
         public AbstractLiquidFlamethrower Abstr { get; }
-        public Vector2 facingDir = Vector2.right;
-        private ChunkSoundEmitter emitter;
         private FuelBackpack.BackpackCable cable;
 
         public LiquidFlamethrower(AbstractLiquidFlamethrower abstr, Vector2 pos, Vector2 vel) : base(abstr)
@@ -85,41 +82,29 @@ namespace Flamethrower
         {
             base.Update(eu);
             FuelBackpack backpack = null;
-            firing = false;
-            if (grabbedBy.Count > 0 && grabbedBy[0].grabber is Player player && FuelBackpack.backpacksOnPlayers.TryGetValue(player, out backpack))
+            Player player = grabbedBy.Count > 0 ? grabbedBy[0].grabber as Player : null;
+            if (player is not null && FuelBackpack.backpacksOnPlayers.TryGetValue(player, out backpack))
             {
-                Player.InputPackage input = player.input[0];
-                if (input.x != 0)
+                if (player.input[0].x != 0)
                 {
-                    facingDir.x = Mathf.CeilToInt(input.x);
+                    facingDir.x = Mathf.CeilToInt(player.input[0].x);
                 }
                 cable ??= new FuelBackpack.BackpackCable(room, backpack, this);
-                int tank = backpack.Abstr.Fuel[0] > 0 ? 0 : 1;
-                if (input.thrw && backpack.Abstr.Fuel[tank] > 0)
-                {
-                    backpack.Abstr.Fuel[tank]--;
-                    firing = true;
-                    Vector2 fireDir = (facingDir + Vector2.up * (Random.value - 0.5f) / 4f).normalized;
-                    room.AddObject(new Fire(player, firstChunk.pos + facingDir * 50f, fireDir * 20f, Color.yellow, new Color(1f, 0f, 0f), 90, 0, false, false));
-                }
             }
-            if (cable is not null && cable.backpack != backpack)
+            else if (cable is not null)
             {
                 cable.Destroy();
                 cable = null;
             }
-            if (firing)
+            int tank = backpack?.Abstr.Fuel[0] > 0 ? 0 : 1;
+            if (backpack is not null && player.input[0].thrw && backpack.Abstr.Fuel[tank] > 0)
             {
-                emitter ??= room.PlaySound(SoundID.Vulture_Jet_LOOP, firstChunk, true, 1.25f, 0.5f);
-                emitter.requireActiveUpkeep = true;
-                emitter.volume = 1f;
-                emitter.alive = true;
+                backpack.Abstr.Fuel[tank]--;
+                Jet(player);
             }
-            else if (emitter is not null)
+            else
             {
-                emitter.volume = Mathf.Lerp(emitter.volume, 0f, 0.3f);
-                emitter.alive = emitter.volume > 0.01f;
-                emitter = emitter.alive ? emitter : null;
+                StopJet();
             }
         }
     }
