@@ -9,16 +9,8 @@ namespace BepInEx
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class BepInPlugin(string GUID, string Name, string Version) : Attribute
-    {
-        public string GUID { get; } = GUID;
-        public string Name { get; } = Name;
-        public string Version { get; } = Version;
-    }
+    public class BepInPlugin(string GUID, string Name, string Version) : Attribute;
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class BepInDependency(string DependencyGUID) : Attribute
-    {
-        public string DependencyGUID { get; } = DependencyGUID;
-    }
+    public class BepInDependency(string DependencyGUID) : Attribute;
 }

@@ -85,8 +85,5 @@ namespace Fisobs.Sandbox
         public SandboxUnlockID Type { get; } = type;
     }
 
-    public readonly struct SandboxPerformanceCost(float linear, float exponential)
-    {
-        public readonly float Linear = linear, Exponential = exponential;
-    }
+    public readonly struct SandboxPerformanceCost(float linear, float exponential);
 }

@@ -135,16 +135,15 @@ public class Room
 
     public ChunkSoundEmitter PlaySound(SoundID soundId, BodyChunk chunk, bool loop, float vol, float pitch)
     {
-        ChunkSoundEmitter emitter = new(soundId, loop, vol, pitch);
+        ChunkSoundEmitter emitter = new(soundId, vol, pitch);
         soundsPlayed.Add(emitter);
         return emitter;
     }
 }
 
-public class ChunkSoundEmitter(SoundID soundId, bool loop, float volume, float pitch)
+public class ChunkSoundEmitter(SoundID soundId, float volume, float pitch)
 {
     public readonly SoundID soundId = soundId;
-    public readonly bool loop = loop;
     public float volume = volume, pitch = pitch;
     public bool alive = true, requireActiveUpkeep;
 }
@@ -268,7 +267,7 @@ public class Creature(AbstractCreature abstractCreature) : PhysicalObject(abstra
 {
     public class Grasp(Creature grabber, PhysicalObject grabbed, int graspUsed)
     {
-        public enum Shareability { CanNotShare, CanOnlyShareWithNonExclusive, NonExclusive }
+        public enum Shareability { CanNotShare }
 
         public readonly Creature grabber = grabber;
         public readonly PhysicalObject grabbed = grabbed;
