@@ -36,12 +36,10 @@ namespace Flamethrower
 
     public class LiquidFlamethrower : FlamethrowerItem, IDrawable
     {
-        public AbstractLiquidFlamethrower Abstr { get; }
         private FuelBackpack.BackpackCable cable;
 
         public LiquidFlamethrower(AbstractLiquidFlamethrower abstr, Vector2 pos, Vector2 vel) : base(abstr)
         {
-            Abstr = abstr;
         }
 
         #region IDrawable
