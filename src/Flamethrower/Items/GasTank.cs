@@ -150,7 +150,7 @@ public class LiquidTankFisob : Fisob
             save = "1500;false;true";
         }
         string[] array = save.Split(';');
-        AbstractGasTank abstr = new(world, entitySaveData.Pos, entitySaveData.ID, false)
+        AbstractGasTank abstr = new(world, entitySaveData.Pos, entitySaveData.ID, true)
         {
             Fuel = int.TryParse(array[0], out int _fuel) ? _fuel : 1500,
             Exploded = bool.TryParse(array[1], out bool _exploded) ? _exploded : false,
