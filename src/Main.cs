@@ -58,26 +58,31 @@ public class FlamethrowerMain : BaseUnityPlugin
         if (self.realizedObject == null && self.type == LiquidFlamethrowerFisob.LiquidFlamethrower &&!(self is AbstractLiquidFlamethrower)) {
             AbstractLiquidFlamethrower liquidFlamethrower = new AbstractLiquidFlamethrower(self.world, self.pos, self.ID);
             self.Room.AddEntity(liquidFlamethrower);
+            self.Room.RemoveEntity(self);
             liquidFlamethrower.RealizeInRoom();
         } else if (self.realizedObject == null && self.type == FlamethrowerFisob.Flamethrower && !(self is AbstractFlamethrower)) {
             AbstractFlamethrower flamethrower = new AbstractFlamethrower(self.world, self.pos, self.ID);
             flamethrower.Fuel = 1500;
             self.Room.AddEntity(flamethrower);
+            self.Room.RemoveEntity(self);
             flamethrower.RealizeInRoom();
         } else if (self.realizedObject == null && self.type == GasTankFisob.FlamethrowerGasTank && !(self is AbstractGasTank)) {
             AbstractGasTank tank = new AbstractGasTank(self.world, self.pos, self.ID, false);
             tank.Fuel = 1500;
             self.Room.AddEntity(tank);
+            self.Room.RemoveEntity(self);
             tank.RealizeInRoom();
         } else if (self.realizedObject == null && self.type == LiquidTankFisob.FlamethrowerLiquidTank && !(self is AbstractGasTank)) {
             AbstractGasTank tank = new AbstractGasTank(self.world, self.pos, self.ID, true);
             tank.Fuel = 1500;
             self.Room.AddEntity(tank);
+            self.Room.RemoveEntity(self);
             tank.RealizeInRoom();
         } else if (self.realizedObject == null && self.type == FuelBackpackFisob.FuelBackpack && !(self is AbstractFuelBackpack)) {
             AbstractFuelBackpack backpack = new AbstractFuelBackpack(self.world, self.pos, self.ID);
             backpack.Fuel = new int[2] { 1500,1500 };
             self.Room.AddEntity(backpack);
+            self.Room.RemoveEntity(self);
             backpack.RealizeInRoom();
         }
     }

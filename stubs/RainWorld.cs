@@ -89,6 +89,7 @@ public class AbstractRoom
     }
 
     public void AddEntity(AbstractPhysicalObject entity) => entities.Add(entity);
+    public void RemoveEntity(AbstractPhysicalObject entity) => entities.Remove(entity);
 }
 
 public class Room

@@ -63,13 +63,14 @@ public class JobTests
         Assert.Equal((1500, false, 1500, true), (gas.Abstr.Fuel, gas.liquid, liquid.Abstr.Fuel, liquid.liquid));
         Assert.Equal(new[] { 1500, 1500 }, host.Spawn<FuelBackpack>("FlamethrowerFuelBackpack").Abstr.Fuel);
         Assert.IsType<AbstractLiquidFlamethrower>(host.Spawn<LiquidFlamethrower>("LiquidFlamethrower").abstractPhysicalObject);
+        Assert.DoesNotContain(host.room.abstractRoom.entities, entity => entity.GetType() == typeof(AbstractPhysicalObject));
     }
 
     [Fact]
     public void J4_SaveAndLoad_KeepFuelExplodedLiquid()
     {
         var tank = (AbstractGasTank)Content.Load(host.world, new AbstractGasTank(host.world, default, default, true) { Fuel = 700, Exploded = true }.ToString());
-        Assert.Equal((700, true, true), (tank.Fuel, tank.Exploded, tank.Liquid));
+        Assert.Equal((700, true, true, LiquidTankFisob.FlamethrowerLiquidTank), (tank.Fuel, tank.Exploded, tank.Liquid, tank.type));
         Assert.Equal(42, ((AbstractFlamethrower)Content.Load(host.world, new AbstractFlamethrower(host.world, default, default) { Fuel = 42 }.ToString())).Fuel);
         Assert.Equal(new[] { 3, -1 }, ((AbstractFuelBackpack)Content.Load(host.world, new AbstractFuelBackpack(host.world, default, default) { Fuel = [3, -1] }.ToString())).Fuel);
     }
@@ -83,7 +84,7 @@ public class JobTests
         Assert.Equal(1500, ((AbstractFlamethrower)Load(FlamethrowerFisob.Flamethrower, "")).Fuel);
         Assert.Equal(new[] { 1500, 1500 }, ((AbstractFuelBackpack)Load(FuelBackpackFisob.FuelBackpack, "a;b")).Fuel);
         var unlocked = (AbstractGasTank)Content.Spawn(host.world, LiquidTankFisob.LiquidTankUnlock, default, default);
-        Assert.Equal((1500, true), (unlocked.Fuel, unlocked.Liquid));
+        Assert.Equal((1500, true, LiquidTankFisob.FlamethrowerLiquidTank), (unlocked.Fuel, unlocked.Liquid, unlocked.type));
     }
 
     [Fact]
