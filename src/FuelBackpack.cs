@@ -174,8 +174,8 @@ public class FuelBackpack : PlayerCarryableItem, IDrawable
                                             {
                                                 GasTank item = this.room.physicalObjects[l][m] as GasTank;
                                                 if (item != null && item.liquid) {
-                                                    float num = Vector2.Distance(p.mainBodyChunk.pos, this.room.physicalObjects[l][m].firstChunk.pos);
-                                                    if (num <= 45f && !item.Abstr.Exploded)
+                                                    float distance = Vector2.Distance(p.mainBodyChunk.pos, this.room.physicalObjects[l][m].firstChunk.pos);
+                                                    if (distance <= 45f && !item.Abstr.Exploded)
                                                     {
                                                         if (Abstr.Fuel[0] < 0)
                                                         {
@@ -251,15 +251,15 @@ public class FuelBackpack : PlayerCarryableItem, IDrawable
             lastBackPos = backPos;
             rotation = Custom.AimFromOneVectorToAnother(playerOnBackOf.bodyChunks[1].pos, (playerOnBackOf.graphicsModule as PlayerGraphics).head.pos);
             backPos = (playerOnBackOf.bodyChunks[1].pos+(playerOnBackOf.graphicsModule as PlayerGraphics).head.pos)/2;
-            bool hasAny = true;
+            bool handsFree = true;
             for (int hands = 0; hands < 2; hands++)
             {
                 if (playerOnBackOf.grasps[hands] != null)
                 {
-                    hasAny = false;
+                    handsFree = false;
                 }
             }
-            if (hasAny && input.pckp && input.x == 0 && input.y == 0)
+            if (handsFree && input.pckp && input.x == 0 && input.y == 0)
             {
                 backCounter++;
                 (playerOnBackOf.graphicsModule as PlayerGraphics).blink = 5;

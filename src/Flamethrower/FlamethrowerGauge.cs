@@ -81,19 +81,19 @@ namespace Flamethrower
             else if (FuelBackpack.backpacksOnPlayers.ContainsKey(ThePlayer()))
             {
                 backpackOn = true;
-                int direction = 1;
+                int tankIndex = 1;
                 backpackTankState[0] = 0;
                 backpackTankState[1] = 0;
                 if (FuelBackpack.backpacksOnPlayers[ThePlayer()].Abstr.Fuel[0] > 0)
                 {
-                    direction = 0;
+                    tankIndex = 0;
                     backpackTankState[0] = 2;
                 }
                 else
                 {
                     backpackTankState[1] = 2;
                 }
-                Ammo = FuelBackpack.backpacksOnPlayers[ThePlayer()].Abstr.Fuel[direction] / 1500f * 180f - 90f;
+                Ammo = FuelBackpack.backpacksOnPlayers[ThePlayer()].Abstr.Fuel[tankIndex] / 1500f * 180f - 90f;
                 backpackTankState[0] = (FuelBackpack.backpacksOnPlayers[ThePlayer()].Abstr.Fuel[0] <= 0) 
                     ? FuelBackpack.backpacksOnPlayers[ThePlayer()].Abstr.Fuel[0] 
                     : (backpackTankState[0] == 2) ? 2 : 1;
@@ -129,21 +129,21 @@ namespace Flamethrower
         public override void Draw(float timeStacker)
         {
 
-            float num = Mathf.Pow(Mathf.Max(0f, Mathf.Lerp(lastFade, fade, timeStacker)), 1.5f);
+            float alpha = Mathf.Pow(Mathf.Max(0f, Mathf.Lerp(lastFade, fade, timeStacker)), 1.5f);
             mainGaugeSprite.x = DrawPos(timeStacker).x;
             mainGaugeSprite.y = DrawPos(timeStacker).y;
-            mainGaugeSprite.alpha = num;
+            mainGaugeSprite.alpha = alpha;
             arrowGaugeSprite.x = DrawPos(timeStacker).x;
             arrowGaugeSprite.y = DrawPos(timeStacker).y;
             arrowGaugeSprite.rotation = Mathf.Lerp(LastAmmo, Ammo, timeStacker);
-            arrowGaugeSprite.alpha = num;
+            arrowGaugeSprite.alpha = alpha;
 
             for (int i = 0; i < 3; i++)
             {
                 backpackSprites[i].isVisible = backpackOn;
                 backpackSprites[i].x = Mathf.Lerp(lastPos.x - 120f, pos.x - 120f, timeStacker);
                 backpackSprites[i].y = Mathf.Lerp(lastPos.y + 20f, pos.y + 20f, timeStacker);
-                backpackSprites[i].alpha = num;
+                backpackSprites[i].alpha = alpha;
                 if (i != 2)
                 {
                     switch (backpackTankState[i])

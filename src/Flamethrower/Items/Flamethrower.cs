@@ -267,8 +267,8 @@ namespace Flamethrower
                                             {
                                                 if (!gas.liquid)
                                                 {
-                                                    float num = Vector2.Distance(player.mainBodyChunk.pos, room.physicalObjects[i][j].firstChunk.pos);
-                                                    if (num <= 45f && !gas.Abstr.Exploded)
+                                                    float distance = Vector2.Distance(player.mainBodyChunk.pos, room.physicalObjects[i][j].firstChunk.pos);
+                                                    if (distance <= 45f && !gas.Abstr.Exploded)
                                                     {
                                                         Abstr.Fuel = Mathf.Max(gas.Abstr.Fuel, 0);
                                                         room.PlaySound(SoundID.Gate_Clamp_Lock, player.mainBodyChunk, false, 0.5f, 2.5f);
