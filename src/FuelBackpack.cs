@@ -14,7 +14,7 @@ public class FuelBackpack : PlayerCarryableItem, IDrawable
     {
         Abstr = abstr;
         base.bodyChunks = new BodyChunk[1];
-        base.bodyChunks[0] = new BodyChunk(this, 0, new Vector2(0f, 0f), 10f, 0.35f);
+        base.bodyChunks[0] = new BodyChunk(this, 0, Vector2.zero, 10f, 0.35f);
         base.bodyChunkConnections = new PhysicalObject.BodyChunkConnection[0];
         base.airFriction = 0.999f;
         base.gravity = 0.9f;

@@ -60,7 +60,7 @@ namespace Flamethrower
             fContainer.AddChild(arrowGaugeSprite);
 
             backpackSprites = [new FSprite("LeftLiquidFlamethrowerBackpack"), new FSprite("RightLiquidFlamethrowerBackpack"), new FSprite("EmptyLiquidFlamethrowerBackpack")];
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < backpackSprites.Length; i++)
             {
                 backpackSprites[i].scale = 2f;
                 fContainer.AddChild(backpackSprites[i]);
@@ -138,7 +138,7 @@ namespace Flamethrower
             arrowGaugeSprite.rotation = Mathf.Lerp(LastAmmo, Ammo, timeStacker);
             arrowGaugeSprite.alpha = alpha;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < backpackSprites.Length; i++)
             {
                 backpackSprites[i].isVisible = backpackOn;
                 backpackSprites[i].x = Mathf.Lerp(lastPos.x - 120f, pos.x - 120f, timeStacker);

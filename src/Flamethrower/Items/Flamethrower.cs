@@ -96,7 +96,7 @@ namespace Flamethrower
         public FlamethrowerItem(AbstractPhysicalObject abstr) : base(abstr)
         {
             bodyChunks = new BodyChunk[1];
-            bodyChunks[0] = new BodyChunk(this, 0, new Vector2(0f, 0f), 10f, 0.35f);
+            bodyChunks[0] = new BodyChunk(this, 0, Vector2.zero, 10f, 0.35f);
             bodyChunkConnections = new BodyChunkConnection[0];
             airFriction = 0.999f;
             gravity = 0.9f;
@@ -132,7 +132,7 @@ namespace Flamethrower
         protected void Jet(Player player)
         {
             firing = true;
-            room.AddObject(new Fire(player, firePos, fireDir * 20f, Color.yellow, new Color(1f, 0f, 0f), 90, 0, false, false));
+            room.AddObject(new Fire(player, firePos, fireDir * 20f, Color.yellow, Color.red, 90, 0, false, false));
             if (emitter is null)
             {
                 emitter = room.PlaySound(SoundID.Vulture_Jet_LOOP, firstChunk, true, 1.25f, 0.5f);
@@ -242,7 +242,7 @@ namespace Flamethrower
                     Player.InputPackage input = player.input[0];
                     if (input.x != 0)
                     {
-                        facingDir.x = Mathf.CeilToInt(input.x);
+                        facingDir.x = input.x;
                     }
                     if (input.thrw && Abstr.Fuel > 0)
                     {
@@ -292,7 +292,6 @@ namespace Flamethrower
                                     };
                                     room.abstractRoom.entities.Add(abstrgas);
                                     abstrgas.RealizeInRoom();
-                                    GasTank newtank = abstrgas.realizedObject as GasTank;
                                     Abstr.Fuel = -1;
                                     room.PlaySound(SoundID.Gate_Clamp_Lock, player.mainBodyChunk, false, 0.5f, 2.5f);
                                 }

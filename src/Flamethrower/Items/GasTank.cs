@@ -79,7 +79,7 @@ public class GasTank : FlamethrowerItem, IDrawable
         for (int i = 0; i < 12; i++)
         {
             Vector2 dir = (Vector2.up + Vector2.right * (Random.value - 0.5f) * 2f).normalized;
-            room.AddObject(new Fire(this, firstChunk.pos, dir * 10f, Color.yellow, new Color(1f, 0f, 0f), 60, 0, false, false));
+            room.AddObject(new Fire(this, firstChunk.pos, dir * 10f, Color.yellow, Color.red, 60, 0, false, false));
         }
         room.PlaySound(SoundID.Bomb_Explode, firstChunk);
     }

@@ -30,7 +30,7 @@ namespace Flamethrower
 
         public override string ToString()
         {
-            return this.SaveToString($"");
+            return this.SaveToString("");
         }
     }
 
@@ -85,7 +85,7 @@ namespace Flamethrower
             {
                 if (player.input[0].x != 0)
                 {
-                    facingDir.x = Mathf.CeilToInt(player.input[0].x);
+                    facingDir.x = player.input[0].x;
                 }
                 cable ??= new FuelBackpack.BackpackCable(room, backpack, this);
             }
@@ -120,8 +120,7 @@ namespace Flamethrower
 
         public override AbstractPhysicalObject Parse(World world, EntitySaveData entitySaveData, SandboxUnlock? unlock)
         {
-            AbstractLiquidFlamethrower abstr = new(world, entitySaveData.Pos, entitySaveData.ID);
-            return abstr;
+            return new AbstractLiquidFlamethrower(world, entitySaveData.Pos, entitySaveData.ID);
         }
 
         public override ItemProperties Properties(PhysicalObject forObject)
