@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Flamethrower.Tests;
 
-// One test a job of shared/JOBS.md, through the plug-in as the host joins it (example/Host.cs), with the branches each rests on.
-public class JobTests
+// One test for each thing the mod does, through the plug-in as the host joins it (example/Host.cs), with the branches each rests on.
+public class FlamethrowerTests
 {
     readonly Host host = new();
 
@@ -30,7 +30,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J1_PluginStart_RegistersFisobsHudPartAndBackpackTable()
+    public void PluginStart_RegistersFisobsHudPartAndBackpackTable()
     {
         foreach (var type in new[] { FlamethrowerFisob.Flamethrower, GasTankFisob.FlamethrowerGasTank, LiquidTankFisob.FlamethrowerLiquidTank, LiquidFlamethrowerFisob.LiquidFlamethrower, FuelBackpackFisob.FuelBackpack })
             Assert.IsNotType<AbstractPhysicalObject>(Load(type, ""));
@@ -39,7 +39,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_PostModsInit_LoadsEverySprite_AndAMissingFileFails()
+    public void PostModsInit_LoadsEverySprite_AndAMissingFileFails()
     {
         string[] files = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Flamethrower"), "*.png");
         Assert.Equal(15, files.Length);
@@ -56,7 +56,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_PlainItemsRealize_AsModItemsWithFullFuel()
+    public void PlainItemsRealize_AsModItemsWithFullFuel()
     {
         Assert.Equal(1500, host.Spawn<Flamethrower>("Flamethrower").Abstr.Fuel);
         GasTank gas = host.Spawn<GasTank>("FlamethrowerGasTank"), liquid = host.Spawn<GasTank>("FlamethrowerLiquidTank");
@@ -67,7 +67,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_SaveAndLoad_KeepFuelExplodedLiquid()
+    public void SaveAndLoad_KeepFuelExplodedLiquid()
     {
         var tank = (AbstractGasTank)Content.Load(host.world, new AbstractGasTank(host.world, default, default, true) { Fuel = 700, Exploded = true }.ToString());
         Assert.Equal((700, true, true, LiquidTankFisob.FlamethrowerLiquidTank), (tank.Fuel, tank.Exploded, tank.Liquid, tank.type));
@@ -76,7 +76,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_EmptyOrUnreadableSave_GivesDefaults_SandboxUnlockAFullLiquidTank()
+    public void EmptyOrUnreadableSave_GivesDefaults_SandboxUnlockAFullLiquidTank()
     {
         var gas = (AbstractGasTank)Load(GasTankFisob.FlamethrowerGasTank, "x;y;z");
         Assert.Equal((1500, false, false), (gas.Fuel, gas.Exploded, gas.Liquid));
@@ -88,7 +88,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_ItemProperties_AsTheGameAsks_BackpackOnABackCannotBeGrabbed()
+    public void ItemProperties_AsTheGameAsks_BackpackOnABackCannotBeGrabbed()
     {
         Player player = host.player;
         foreach (PhysicalObject gun in new PhysicalObject[] { host.Spawn<Flamethrower>("Flamethrower"), host.Spawn<LiquidFlamethrower>("LiquidFlamethrower") })
@@ -102,7 +102,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_ThrowGuard_KeepsGunsAndBackpack_ThrowsAnythingElse()
+    public void ThrowGuard_KeepsGunsAndBackpack_ThrowsAnythingElse()
     {
         Weapon spear = Spear();
         foreach (PhysicalObject held in new PhysicalObject[] { host.Spawn<Flamethrower>("Flamethrower"), host.Spawn<LiquidFlamethrower>("LiquidFlamethrower"), host.Spawn<FuelBackpack>("FlamethrowerFuelBackpack"), spear })
@@ -116,7 +116,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_Firing_SpendsFuel_AddsFireAtTheMuzzle_SoundLoopsThenFades()
+    public void Firing_SpendsFuel_AddsFireAtTheMuzzle_SoundLoopsThenFades()
     {
         Flamethrower gun = host.Spawn<Flamethrower>("Flamethrower");
         host.Grab(gun);
@@ -134,7 +134,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_Reload_TakesANearGasTank_NotALiquidOrFarOne()
+    public void Reload_TakesANearGasTank_NotALiquidOrFarOne()
     {
         Flamethrower gun = host.Spawn<Flamethrower>("Flamethrower");
         gun.Abstr.Fuel = -1;
@@ -150,7 +150,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_PickupFor60Ticks_TakesTheTankOut()
+    public void PickupFor60Ticks_TakesTheTankOut()
     {
         Flamethrower gun = host.Spawn<Flamethrower>("Flamethrower");
         host.Grab(gun);
@@ -162,7 +162,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_GasTank_ExplodesOnceWhenHit_ThenNoFlamethrowerTakesIt()
+    public void GasTank_ExplodesOnceWhenHit_ThenNoFlamethrowerTakesIt()
     {
         GasTank tank = host.Spawn<GasTank>("FlamethrowerGasTank");
         host.Tick();
@@ -180,7 +180,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_Backpack_OnTheBack_BackInHand_TakeATankOut_FillTheSlot()
+    public void Backpack_OnTheBack_BackInHand_TakeATankOut_FillTheSlot()
     {
         FuelBackpack backpack = host.Spawn<FuelBackpack>("FlamethrowerFuelBackpack");
         host.Grab(backpack);
@@ -202,7 +202,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_LiquidFlamethrower_FiresFromTheBackpack_JoinedByACable()
+    public void LiquidFlamethrower_FiresFromTheBackpack_JoinedByACable()
     {
         LiquidFlamethrower gun = host.Spawn<LiquidFlamethrower>("LiquidFlamethrower");
         host.Grab(gun);
@@ -226,7 +226,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_Drawing_ShowsEachItemBySpriteAndState()
+    public void Drawing_ShowsEachItemBySpriteAndState()
     {
         Flamethrower gun = host.Spawn<Flamethrower>("Flamethrower");
         host.Grab(gun);
@@ -257,7 +257,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_Gauge_ArrowAndTankColours_FadesWithWhatIsHeld_HidesWithTheHud()
+    public void Gauge_ArrowAndTankColours_FadesWithWhatIsHeld_HidesWithTheHud()
     {
         FlamethrowerGauge gauge = host.Gauge;
         Flamethrower gun = host.Spawn<Flamethrower>("Flamethrower");
